@@ -1,0 +1,341 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Aether.Pages;
+
+public class HomePage : IPage
+{
+    public FrameworkElement View { get; }
+    readonly StackPanel _disks = new(), _advice = new(), _quick = new();
+    readonly Grid _diskStatusRow = new();
+    readonly TextBlock _diskStatusText = UI.Text("");
+    readonly Button _retryDisks;
+    bool _refreshing;
+    bool _refreshFailedUnexpectedly;
+
+    public HomePage()
+    {
+        var (g, p) = UI.Page(Services.Loc.T("home.title", "Home"), Services.Loc.T("home.subtitle", "What this PC has, and what is protected."),
+            "\uE80F", "SecProtect");
+        View = g;
+        p.Children.Add(UI.Card(UI.Col(
+            UI.Text(Services.Loc.Tx("Quick actions"), "H2"),
+            UI.Text(Services.Loc.Tx("Start the most important protection tasks from one place."), "Muted"),
+            new Border { Height = 8 },
+            _quick)));
+        p.Children.Add(UI.Card(_advice));
+
+        var disksTitle = UI.Text(Services.Loc.Tx("Your disks"), "H2");
+        disksTitle.Margin = new Thickness(0, 6, 0, 8);
+        p.Children.Add(disksTitle);
+
+        _diskStatusRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        _diskStatusRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        _diskStatusText.TextWrapping = TextWrapping.Wrap;
+        _diskStatusText.VerticalAlignment = VerticalAlignment.Center;
+        _diskStatusText.Margin = new Thickness(0, 0, 12, 0);
+        _diskStatusRow.Children.Add(_diskStatusText);
+        _retryDisks = UI.Btn(Services.Loc.Tx("Try again"), () => RefreshDisksAsync(force: true), "Flat", true);
+        Grid.SetColumn(_retryDisks, 1);
+        _diskStatusRow.Children.Add(_retryDisks);
+        p.Children.Add(_diskStatusRow);
+
+        p.Children.Add(_disks);
+        Render(Services.Disks.Last);
+        RenderQuickActions();
+    }
+
+    public void Refresh()
+    {
+        Render(Services.Disks.Last);
+        // Refresh always redraws the cached list first, then starts a background read only when
+        // the data is at least 20 seconds old.
+        if (!_refreshing && (DateTime.UtcNow - Services.Disks.LastRefreshUtc).TotalSeconds >= 20)
+            _ = RefreshDisksAsync();
+    }
+
+    /// <summary>
+    /// Reentry guard: while a refresh is running every call returns at once, and without force a
+    /// refresh inside 20 seconds of the last one is skipped, so only Try again can bypass the
+    /// throttle.
+    /// </summary>
+    async System.Threading.Tasks.Task RefreshDisksAsync(bool force = false)
+    {
+        if (_refreshing) return;
+        if (!force && (DateTime.UtcNow - Services.Disks.LastRefreshUtc).TotalSeconds < 20) return;
+
+        // The flag is set before UpdateDiskStatus so the row shows the refreshing message and
+        // hides the retry button during the read.
+        _refreshing = true;
+        _refreshFailedUnexpectedly = false;
+        UpdateDiskStatus(Services.Disks.Last);
+        List<Services.Disk> disks;
+        try
+        {
+            // The disk read runs off the UI thread; after the await the code resumes on the
+            // dispatcher, so Render can touch controls.
+            disks = await System.Threading.Tasks.Task.Run(Services.Disks.Refresh);
+        }
+        catch
+        {
+            // On an unexpected exception the last known list is kept and the flag makes the status
+            // row report a failure even if LastRefreshSucceeded is still true.
+            disks = Services.Disks.Last;
+            _refreshFailedUnexpectedly = true;
+        }
+        finally
+        {
+            // Cleared in finally so a failed read never leaves the page stuck in the refreshing
+            // state; this happens before Render so the status row is drawn as finished.
+            _refreshing = false;
+        }
+        Render(disks);
+    }
+
+    void Render(List<Services.Disk> disks)
+    {
+        _disks.Children.Clear();
+        foreach (var d in disks)
+        {
+            var grid = new Grid();
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+            var left = new StackPanel();
+            left.Children.Add(UI.Text(d.Title + (d.System ? "   (" + Services.Loc.Tx("system") + ")" : ""), "H2", 14));
+            left.Children.Add(UI.Text(d.Detail, "Muted", 12));
+            left.Children.Add(DiskView.Bar(d));
+            // Partitions without a drive letter are left out of the text, so a disk with only
+            // hidden partitions shows an empty line rather than "No partitions".
+            var parts = d.Parts.Count == 0 ? Services.Loc.Tx("No partitions") : string.Join("   ",
+                System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(d.Parts, p => p.Letter.Length > 0),
+                    p => Services.Loc.Tf("{0}: {1} used of {2}", p.Letter, Services.Fmt.Bytes(p.Used), Services.Fmt.Bytes(p.Size))));
+            if (d.Unallocated > 0) parts += "   |   " + Services.Loc.Tf("{0} not in any partition", Services.Fmt.Bytes(d.Unallocated));
+            left.Children.Add(UI.Text(parts, "Muted", 11));
+            grid.Children.Add(left);
+
+            var acts = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
+            acts.Children.Add(UI.Btn(Services.Loc.T("nav.backup", "Back up"), () => App.Shell.Goto("backup"), "Flat", true));
+            if (d.Unallocated > 0)
+                acts.Children.Add(UI.Btn(Services.Loc.T("nav.recover", "Recover data"), () => App.Shell.Goto("recover"), "Flat", true));
+            Grid.SetColumn(acts, 1);
+            grid.Children.Add(acts);
+
+            _disks.Children.Add(UI.Card(grid));
+        }
+        UpdateDiskStatus(disks);
+        RenderAdvice(disks);
+    }
+
+    /// <summary>
+    /// Precedence is refreshing, then failure, then an empty result; when none applies the whole
+    /// row is collapsed.
+    /// </summary>
+    void UpdateDiskStatus(List<Services.Disk> disks)
+    {
+        string? message = null;
+        if (_refreshing)
+            message = disks.Count > 0
+                ? Services.Loc.Tx("Refreshing disk details. Showing the last known layout.")
+                : Services.Loc.Tx("Reading your disks...");
+        else if (_refreshFailedUnexpectedly || !Services.Disks.LastRefreshSucceeded)
+            message = disks.Count > 0
+                ? Services.Loc.Tx("Could not refresh disk details. Showing the last saved layout.")
+                : Services.Loc.Tx("Could not read disk details from Windows. Check storage access, then try again.");
+        else if (disks.Count == 0)
+            message = Services.Loc.Tx("Windows returned no disk details. Try again.");
+
+        _diskStatusText.Text = message ?? "";
+        _diskStatusRow.Visibility = message == null ? Visibility.Collapsed : Visibility.Visible;
+        // Retry is offered only when a message is shown and no refresh is running, so it cannot
+        // start a second read.
+        _retryDisks.Visibility = !_refreshing && message != null ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    void RenderQuickActions()
+    {
+        _quick.Children.Clear();
+        var wrap = new WrapPanel();
+        foreach (var b in new[]
+        {
+            UI.Btn(Services.Loc.Tx("Back up now"), () => App.Shell.Goto("backup"), null, true),
+            UI.Btn(Services.Loc.Tx("Restore safely"), () => App.Shell.Goto("restore"), "Flat", true),
+            UI.Btn(Services.Loc.Tx("Security scan"), () => App.Shell.Goto("security"), "Flat", true),
+            UI.Btn(Services.Loc.Tx("Open tools"), () => App.Shell.Goto("tools"), "Flat", true)
+        })
+        {
+            b.Margin = new Thickness(0, 0, 8, 8);
+            wrap.Children.Add(b);
+        }
+        _quick.Children.Add(wrap);
+    }
+
+    void RenderAdvice(List<Services.Disk> disks)
+    {
+        _advice.Children.Clear();
+        var rows = Services.History.Load(200);
+        // the real system disk
+        int? sysDisk = disks.FirstOrDefault(d => d.System)?.Number;
+        // History rows are taken in the order Load returns them, so the first match is treated as
+        // the latest backup. When no disk is marked as system, any successful backup of any disk
+        // counts.
+        var sysLast = rows.FirstOrDefault(r => r.tag == "Backup" && r.state == "Success" && r.disk >= 0
+            && (sysDisk == null || r.disk == sysDisk));   // disk 0 may be removable - that is not the boot disk
+        var sys = disks.FirstOrDefault(d => d.System);
+        var advice = new List<(string, string)>();
+        if (sysLast == null) advice.Add(("Err", Services.Loc.Tx("No successful backup has been made from this PC yet.")));
+        else
+        {
+            // The timestamp is parsed as local time and compared with DateTime.Now; for example a
+            // backup 15.2 days old shows "15 days ago" and turns the dot to Warn because it is
+            // over 14 days.
+            var age = DateTime.Now - DateTime.Parse(sysLast.ts);
+            advice.Add((age.TotalDays > 14 ? "Warn" : "Ok", Services.Loc.Tf("Last backup: {0} ({1} days ago).", sysLast.ts.Replace('T', ' '), (int)age.TotalDays)));
+        }
+        foreach (var d in disks.Where(d => d.ReadOnly))
+            advice.Add(("Warn", Services.Loc.Tf("Disk {0} is set to read-only.", d.Number)));
+        // The system disk is excluded from the unallocated-space warning.
+        foreach (var d in disks.Where(d => d.Unallocated > 0 && !d.System))
+            advice.Add(("Warn", Services.Loc.Tf("Disk {0} has {1} that no partition uses.", d.Number, Services.Fmt.Bytes(d.Unallocated))));
+
+        _advice.Children.Add(UI.Text(Services.Loc.Tx("Protection"), "H2"));
+        foreach (var (kind, msg) in advice)
+        {
+            var line = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 6, 0, 0) };
+            var dot = new System.Windows.Shapes.Ellipse { Width = 10, Height = 10, Margin = new Thickness(0, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center };
+            // The kind string doubles as a resource key, so "Ok", "Warn" and "Err" must exist as
+            // brushes in the application resources.
+            dot.SetResourceReference(System.Windows.Shapes.Ellipse.FillProperty, kind);
+            line.Children.Add(dot);
+            line.Children.Add(UI.Text(msg));
+            _advice.Children.Add(line);
+        }
+        var act = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 12, 0, 0) };
+        // Only the first of the space-separated letters is shown in the button label.
+        act.Children.Add(UI.Btn(sys == null ? Services.Loc.Tx("Back up now") : Services.Loc.Tf("Back up {0} now (recommended)", sys.Letters.Split(' ')[0]), () => App.Shell.Goto("backup"), null, true));
+        _advice.Children.Add(act);
+    }
+}
+
+public class SecurityPage : IPage
+{
+    public FrameworkElement View { get; }
+    readonly TextBlock _result = UI.Text("", null, 14);
+    readonly StackPanel _report = new();
+    string _html = "";   // path of the HTML report written by the last scan
+
+    public SecurityPage()
+    {
+        var (g, p) = UI.Page(Services.Loc.T("nav.security", "Security"),
+            Services.Loc.Tx("Look for malware and rootkits, with a second opinion from signed rules."),
+            "\uE83D", "SecSecurity");
+        View = g;
+
+        p.Children.Add(UI.Card(UI.Col(
+            UI.Text(Services.Loc.Tx("Quick scan  (recommended)"), "H2"),
+            UI.Text(Services.Loc.Tx("Checks running processes, start-up entries, services, drivers and the usual hiding places. Takes about a minute."), "Muted"),
+            new Border { Height = 10 },
+            UI.Btn(Services.Loc.Tx("Start quick scan"), () => Scan(false), null, true))));
+
+        p.Children.Add(UI.Card(UI.Col(
+            UI.Text(Services.Loc.Tx("Deep scan"), "H2"),
+            UI.Text(Services.Loc.Tx("Everything the quick scan does plus every file in the system folders. Takes much longer; the current file is shown live under Activity."), "Muted"),
+            new Border { Height = 10 },
+            UI.Btn(Services.Loc.Tx("Start deep scan"), () => Scan(true), "Flat", true))));
+
+        p.Children.Add(UI.Card(UI.Col(
+            UI.Text(Services.Loc.Tx("Windows security posture"), "H2"),
+            UI.Text(Services.Loc.Tx("Read-only check of Secure Boot, HVCI, Defender, Firewall, BitLocker and WinRE. Unsupported values are reported as Unknown."), "Muted"),
+            new Border { Height = 10 },
+            UI.Btn(Services.Loc.Tx("Check posture"), Posture, "Flat", true))));
+
+        // pick a folder or a whole drive instead of always scanning everything
+        var dir = new TextBox();
+        var dirRow = new Grid();
+        dirRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        dirRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        dirRow.Children.Add(dir);
+        var browse = UI.Btn(Services.Loc.Tx("Browse..."), () => { var d = UI.Pick(); if (d.Length > 0) dir.Text = d; }, "Flat", true);
+        browse.Margin = new Thickness(8, 0, 0, 0);
+        Grid.SetColumn(browse, 1);
+        dirRow.Children.Add(browse);
+        p.Children.Add(UI.Card(UI.Col(
+            UI.Text(Services.Loc.Tx("Scan a folder or a whole drive"), "H2"),
+            UI.Field(Services.Loc.Tx("Folder"), dirRow),
+            UI.Btn(Services.Loc.Tx("Scan this folder"), () => {
+                if (!System.IO.Directory.Exists(dir.Text)) { UI.Info(Services.Loc.Tx("Choose an existing folder."), "Aether"); return; }
+                Scan(true, dir.Text);
+            }, "Flat", true))));
+
+        p.Children.Add(UI.Card(UI.Col(_result, _report)));
+
+        // Every finished task tagged "Scan" updates this page, including scans started elsewhere,
+        // and Done reads the report path of the last scan started here.
+        App.Engine.Finished += t => { if (t.Tag == "Scan") Done(t); };
+    }
+
+    void Posture()
+    {
+        if (!Services.Backend.HasCore) { UI.Info(Services.Loc.Tx("SystemGuard.ps1 is not available."), "Aether"); return; }
+        var dir = System.IO.Path.Combine(Services.Backend.DataDir, "posture");
+        System.IO.Directory.CreateDirectory(dir);
+        App.Engine.Submit("Posture", Services.Loc.Tx("Check Windows security posture"), Services.Backend.CoreArgv("-Action", "Posture", "-ReportDir", dir));
+        // The posture report folder is recorded after submitting, so it reflects the most recent
+        // request.
+        _posture = dir;
+        _result.Text = Services.Loc.Tx("Posture check started - watch it live under Activity.");
+        App.Shell.Goto("activity");
+    }
+
+    string _posture = "";
+
+    /// <summary>
+    /// A folder scan always passes deep mode together with --path.
+    /// </summary>
+    void Scan(bool deep, string? path = null)
+    {
+        var exe = Services.Backend.DeepScan;
+        if (exe == null) { UI.Info(Services.Loc.Tx("deepscan.exe is not built. Run Build-All.ps1."), "Aether"); return; }
+        var dir = System.IO.Path.Combine(Services.Backend.DataDir, "reports");
+        System.IO.Directory.CreateDirectory(dir);
+        // The report names share a second-resolution timestamp, so two scans started in the same
+        // second write to the same files.
+        var ts = DateTime.Now.ToString("yyyyMMdd-HHmmss");
+        // _html is overwritten before submitting, so Done always looks for the report of the
+        // newest scan, not the one that finished.
+        _html = System.IO.Path.Combine(dir, "scan-" + ts + ".html");
+        var argv = new List<string> { exe, "scan", deep ? "--deep" : "--quick", "--json",
+                  System.IO.Path.Combine(dir, "scan-" + ts + ".json"), "--html", _html };
+        argv.Add("--engines"); argv.Add("all");
+        if (path != null) { argv.Add("--path"); argv.Add(path); }
+        App.Engine.Submit("Scan", (deep ? Services.Loc.Tx("Deep scan") : Services.Loc.Tx("Quick scan")) + (path != null ? " " + Services.Loc.Tx("of") + " " + path : ""), argv);
+        _result.Text = Services.Loc.Tx("Scan started - watch it live under Activity.");
+        _report.Children.Clear();
+        App.Shell.Goto("activity");
+    }
+
+    void Done(Services.TaskItem t)
+    {
+        // Exit codes: 0 clean, 1 medium findings, 2 high risk, 4 incomplete coverage; any other
+        // code is reported with the task state.
+        _result.Text = t.ExitCode switch
+        {
+            0 => Services.Loc.Tx("Nothing suspicious found."),
+            1 => Services.Loc.Tx("Some items need a look (MEDIUM). Open the report."),
+            2 => Services.Loc.Tx("High-risk findings. Open the report now."),
+            4 => Services.Loc.T("security.scan_incomplete", "Scan coverage is incomplete. Open the report to see which engines were skipped or failed."),
+            _ => Services.Loc.Tf("The scan did not finish ({0}).", t.State)
+        };
+        _result.SetResourceReference(TextBlock.ForegroundProperty,
+            t.ExitCode == 0 ? "Ok" : t.ExitCode == 1 || t.ExitCode == 4 ? "Warn" : "Err");
+        _report.Children.Clear();
+        // The open button appears only if the scanner actually wrote the HTML file.
+        if (System.IO.File.Exists(_html))
+            _report.Children.Add(UI.Btn(Services.Loc.Tx("Open the report"), () => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_html) { UseShellExecute = true }), "Flat", true));
+    }
+
+    public void Refresh() { }
+}
