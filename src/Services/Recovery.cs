@@ -69,7 +69,7 @@ public static class Recovery
     // 1. The boot sectors still on the disk, checked at every megabyte
     //    (boot sector analysis). Volumes that no longer have an entry in
     //    the partition table are found again this way.
-    public static List<FoundVolume> Scan(Stream disk, long diskSize, Func<double, bool>? progress)
+    public static List<FoundVolume> Scan(Stream disk, long diskSize, Func<double, bool>? progress = null)
     {
         var result = new List<FoundVolume>();
         long skippUntil = 0; // inside an already found volume -> skip forward
@@ -164,7 +164,7 @@ public static class Recovery
     //    itself (see EndOf). A header inside an already carved file is
     //    skipped.
     public static Dictionary<string, int> Carve(Stream disk, long diskSize, string dest,
-        Func<double, Dictionary<string, int>, bool>? progress, Action<CarvedFile>? found = null)
+        Func<double, Dictionary<string, int>, bool>? progress = null, Action<CarvedFile>? found = null)
     {
         var counts = new Dictionary<string, int>();
         var buf = new byte[4 << 20];

@@ -41,23 +41,23 @@ public class TaskEngine
     /// <summary>
     /// <paramref name="successAction"/> runs after a clean exit (eg moving a downloaded image
     /// into the project folder); returning text fails the task with that as the reason.
-    /// <paramref name="failureAction"/> is handed the reason so it can ROLLBACK - reinstate the
+    /// <paramref name="failure"/> is handed the reason so it can ROLLBACK - reinstate the
     /// folder it emptied, or rename a staging folder back - instead of leaving a product
     /// holding nothing. Both run on the UI thread.
     /// </summary>
     public TaskItem Submit(string tag, string label, IEnumerable<string> argv,
-        IEnumerable<string>? cleanup = null, int disk = -1, long totalBytes = 0,
+        IEnumerable<string>? cleanup = null, int diskNumber = -1, long totalBytes = 0,
         TaskItem? dependsOn = null, IEnumerable<string>? failureCleanup = null,
-        Func<string>? successAction = null, Action<string>? failureAction = null)
+        Func<string>? successAction = null, Action<string>? failure = null)
     {
         // The sequences are copied into arrays here, so a lazy argv or cleanup list is enumerated
         // once and later changes to the caller's collection do not reach the task.
         var item = new TaskItem
         {
             Tag = tag, Label = label, Argv = argv.ToArray(), Cleanup = cleanup?.ToArray() ?? [],
-            DiskNumber = disk, TotalBytes = totalBytes, DependsOn = dependsOn,
+            DiskNumber = diskNumber, TotalBytes = totalBytes, DependsOn = dependsOn,
             FailureCleanup = failureCleanup?.ToArray() ?? [], SuccessAction = successAction,
-            FailureAction = failureAction
+            FailureAction = failure
         };
         Tasks.Add(item);
         // Starts the task at once if nothing is running; otherwise it waits until the running
