@@ -31,11 +31,11 @@ public static class Rimg
             if (fs.Read(head, 0, 64) < 64 ||
                 Encoding.ASCII.GetString(head, 0, 8) != "RIMGDSK2")
                 return null;
-            // Fields are read in the machine's byte order; the version at offset 8 counts as
-            // current only when it equals 3.
+            // Fields are read in the machine's byte order; version 3 at offset 8 marks an
+            // encrypted image, the sparse flag at offset 36 a thin one.
             return new RimgHeader(System.BitConverter.ToInt64(head, 12), // virtual disk bytes
-                                 head[36] == 1,                         // thin image
-                                 System.BitConverter.ToUInt32(head, 8) == 3);
+                                 System.BitConverter.ToUInt32(head, 8) == 3, // encrypted image
+                                 head[36] == 1);                        // thin image
         }
         catch { return null; }
     }
