@@ -52,12 +52,12 @@ public static class Backend
     public static string? ScheduledCaptureExe => Find("scheduledcapture.exe");
     public static string? ScheduledCapture => Find("Run-ScheduledCapture.ps1");
 
-    /// <summary>Runs the script in Windows PowerShell, without a profile and without a window.</summary>
-    public static string[] PowerShell(string script) =>
-        ["powershell.exe", "-NoProfile", "-NonInteractive", "-ExecutionPolicy", "Bypass", "-WindowStyle", "Hidden", "-Command", script];
+    // Windows PowerShell without a profile, prompts or a window.
+    static readonly string[] Ps = ["powershell.exe", "-NoProfile", "-NonInteractive", "-ExecutionPolicy", "Bypass", "-WindowStyle", "Hidden"];
 
-    static string[] RunFile(string script, IEnumerable<string> args) =>
-        ["powershell.exe", "-NoProfile", "-NonInteractive", "-ExecutionPolicy", "Bypass", "-WindowStyle", "Hidden", "-File", script, .. args];
+    public static string[] PowerShell(string script) => [.. Ps, "-Command", script];
+
+    static string[] RunFile(string script, IEnumerable<string> args) => [.. Ps, "-File", script, .. args];
 
     /// <summary>
     /// The core script with these arguments. Without a backend the script path does not exist,
