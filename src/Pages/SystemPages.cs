@@ -212,13 +212,15 @@ public abstract class DestroyPage : IPage
         // no rank and no target nothing is preselected. Among allowed disks the lowest rank wins,
         // and ties keep the order of Disks.Last.
         int? pick = Target != null ? null : rank != null ? rows.Where(x => x.r.ok).OrderBy(x => rank(x.d)).Select(x => (int?)x.d.Number).FirstOrDefault() : null;
+        Target = null;
         foreach ((Disk d, (bool ok, string why)) in rows)
         {
             bool preferred = pick is int p && p == d.Number;
             RadioButton row = DiskView.Pick(d, Group, x => Target = x, ok, why, preferred);
             Targets.Children.Add(row);
-            // A disk that the rule now refuses is never re-checked, even if it was the previous
-            // target, so a stale choice drops out on refresh.
+            // Target was cleared above and is set again only with a checked row. A disk that the
+            // rule now refuses is never re-checked, even if it was the previous target, so a stale
+            // choice drops out on refresh and the step asks for a target again.
             if (ok && (was == d.Number || preferred)) { row.IsChecked = true; Target = d; }
         }
     }

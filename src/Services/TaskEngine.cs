@@ -103,8 +103,9 @@ public class TaskEngine
         // A dependent task whose prerequisite finished without succeeding must be resolved HERE,
         // not left sitting in the queue, where it would stay Queued forever. Marked Skipped so it
         // drains; its rollback and failure cleanup run as for a failed task.
-        foreach (var t in Tasks.Where(t => t.State == "Queued" && t.DependsOn is { Active: false } d
-            && d.State != "Success").ToList())
+        var skip = Tasks.Where(t => t.State == "Queued" && t.DependsOn is { Active: false } d
+            && d.State != "Success").ToList();
+        foreach (var t in skip)
         {
             t.State = "Skipped";
             // Roll back the staging folder - the prerequisite cannot know its dependent
@@ -116,6 +117,9 @@ public class TaskEngine
             History.Add(t);
             Finished?.Invoke(t);
         }
+        // A task skipped just now may be the prerequisite of another queued one, so the pass
+        // runs again until the whole chain (eg verify -> restore -> grow) has drained.
+        if (skip.Count > 0) { Pump(); return; }
         // Picks the oldest eligible task in queue order, so a dependent queued ahead of its
         // prerequisite is passed over until that prerequisite succeeds.
         var next = Tasks.FirstOrDefault(t => t.State == "Queued"
