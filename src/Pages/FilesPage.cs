@@ -117,9 +117,9 @@ public class FilesPage : IPage
         try
         {
             // Creating the parent folder here makes a bad destination fail now, with its message,
-            // rather than inside the background job. A bare file name has no folder part, so the
-            // current directory is used.
-            Directory.CreateDirectory(Path.GetDirectoryName(dest) ?? ".");
+            // rather than inside the background job. The path is made full first: a bare file name
+            // has no folder part, so the current directory is used.
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dest)) ?? ".");
         }
         catch (Exception ex)
         {
