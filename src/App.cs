@@ -57,10 +57,10 @@ public class App : Application
         Set("SecManage", "#8B5CF6");
         // An accent that is not a colour falls back to the first swatch.
         try { Set("Accent", accent); } catch { Set("Accent", "#3B82F6"); }
-        // The standard controls (check boxes, text boxes, lists) take their colours from these.
-        r[SystemColors.ControlTextBrushKey] = r["Text"];
-        r[SystemColors.WindowTextBrushKey] = r["Text"];
-        r[SystemColors.WindowBrushKey] = r["Card"];
+        // Check boxes and radio buttons sit straight on the themed cards, so they take the theme's
+        // text colour; text boxes, lists and drop-downs keep their standard light faces and dark text.
+        foreach (var type in new[] { typeof(CheckBox), typeof(RadioButton) })
+            if (!r.Contains(type)) r[type] = new Style(type) { Setters = { new Setter(Control.ForegroundProperty, new DynamicResourceExtension("Text")) } };
         if (!r.Contains("Choice"))
         {
             // The disk choices: a radio button that takes the theme's text colour.
