@@ -63,9 +63,8 @@ public class App : Application
             if (!r.Contains(type)) r[type] = new Style(type) { Setters = { new Setter(Control.ForegroundProperty, new DynamicResourceExtension("Text")) } };
         if (!r.Contains("Choice"))
         {
-            // The disk choices: a radio button that takes the theme's text colour.
-            var choice = new Style(typeof(RadioButton));
-            choice.Setters.Add(new Setter(Control.ForegroundProperty, new DynamicResourceExtension("Text")));
+            // The disk choices: a themed radio button, with room for the disk's details.
+            var choice = new Style(typeof(RadioButton), (Style)r[typeof(RadioButton)]);
             choice.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(8, 0, 0, 0)));
             choice.Setters.Add(new Setter(Control.VerticalContentAlignmentProperty, VerticalAlignment.Top));
             r["Choice"] = choice;
