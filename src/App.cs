@@ -42,7 +42,12 @@ public class App : Application
     {
         bool light = theme == "Light";
         var r = Current.Resources;
-        void Set(object key, string hex) => r[key] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(hex));
+        // Recolours the brush already under the key, so a page that took the brush itself follows too.
+        void Set(object key, string hex)
+        {
+            var c = (Color)ColorConverter.ConvertFromString(hex);
+            if (r[key] is SolidColorBrush b) b.Color = c; else r[key] = new SolidColorBrush(c);
+        }
         Set("Bg", light ? "#F3F4F6" : "#111827");
         Set("Card", light ? "#FFFFFF" : "#1F2937");
         Set("Border", light ? "#D1D5DB" : "#374151");
