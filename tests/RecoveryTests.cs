@@ -17,7 +17,8 @@ public class RecoveryTests
         return b;
     }
 
-    static byte[] Ntfs(long bytes) => Boot("NTFS    ", b => { b[0x0D] = 8; BitConverter.GetBytes(bytes / 512 - 1).CopyTo(b, 0x28); });
+    static byte[] Ntfs(long bytes, ushort sector = 512) =>
+        Boot("NTFS    ", b => { BitConverter.GetBytes(sector).CopyTo(b, 11); b[0x0D] = 8; BitConverter.GetBytes(bytes / sector - 1).CopyTo(b, 0x28); });
     static byte[] ExFat(long bytes) => Boot("EXFAT   ", b => { b[0x6C] = 9; BitConverter.GetBytes(bytes >> 9).CopyTo(b, 0x48); });
     static byte[] Fat32(long bytes) => Boot("MSDOS5.0", b => { BitConverter.GetBytes((uint)(bytes / 512)).CopyTo(b, 0x20); Encoding.ASCII.GetBytes("FAT32   ").CopyTo(b, 0x52); });
 
@@ -48,20 +49,22 @@ public class RecoveryTests
     [Fact]
     public void FindsLostPartitionsAndAnNtfsVolumeThroughTheCopyAtItsEnd()
     {
-        var disk = new byte[32 * MiB];
+        var disk = new byte[48 * MiB];
         Ntfs(4 * MiB).CopyTo(disk, 1 * MiB);
         ExFat(4 * MiB).CopyTo(disk, 8 * MiB);
         Fat32(4 * MiB).CopyTo(disk, 16 * MiB);
         // The NTFS volume at 24 MiB lost its first sector; only the mirror in its last one is left.
         Ntfs(8 * MiB).CopyTo(disk, 32 * MiB - 512);
+        // So did the one at 32 MiB, whose sectors, and so its mirror, are 4096 bytes long.
+        Ntfs(12 * MiB, 4096).CopyTo(disk, 44 * MiB - 4096);
         using var s = new MemoryStream(disk);
 
         var found = Recovery.Scan(s, disk.Length);
         Assert.Equal(new[] { ("NTFS", 1L * MiB, 4L * MiB), ("exFAT", 8L * MiB, 4L * MiB), ("FAT32", 16L * MiB, 4L * MiB) },
             found.Select(v => (v.Fs, v.Offset, v.Size)));
-        var tail = Assert.Single(Recovery.ScanTail(s, disk.Length));
-        Assert.Equal(("NTFS", 24L * MiB, 8L * MiB), (tail.Fs, tail.Offset, tail.Size));
-        Assert.NotEmpty(tail.Note);
+        var tail = Recovery.ScanTail(s, disk.Length);
+        Assert.Equal(new[] { ("NTFS", 24L * MiB, 8L * MiB), ("NTFS", 32L * MiB, 12L * MiB) }, tail.Select(v => (v.Fs, v.Offset, v.Size)));
+        Assert.All(tail, v => Assert.NotEmpty(v.Note));
     }
 
     [Fact]

@@ -194,9 +194,12 @@ public class BackupPage : IPage
         if (vss) args.Add("--vss");
         if (encrypt) args.AddRange(new[] { "--encrypt", "--password-file", _pw.Text });
 
+        // Without verification the image is published under an unverified name
+        // after the capture and is labelled NotPerformed.
+        var unverified = Path.Combine(_folder.Text.Trim(), Path.GetFileNameWithoutExtension(name) + ".unverified.rimg");
         // The catalog entry is opened before any job runs so every failure path below can mark the
-        // same id as failed.
-        var catalogId = BackupCatalog.Begin("RawDiskImage", disk.Title, path, disk.Size, encrypt, false);
+        // same id as failed. It records the name the image is published under.
+        var catalogId = BackupCatalog.Begin("RawDiskImage", disk.Title, _verify.IsChecked == true ? path : unverified, disk.Size, encrypt, false);
         var backup = App.Engine.Submit("Backup", "Back up " + disk.Title + " to " + name, args, null, disk.Number, disk.Size, null,
             new[] { pending }, failure: reason => BackupCatalog.Fail(catalogId, reason));
 
@@ -224,9 +227,6 @@ public class BackupPage : IPage
         }
         else
         {
-            // Without verification the image is published under an unverified name
-            // after the capture and is labelled NotPerformed.
-            var unverified = Path.Combine(_folder.Text.Trim(), Path.GetFileNameWithoutExtension(name) + ".unverified.rimg");
             // This job runs a no-op command so the publish callback still runs in order after the
             // capture, like the verify path.
             App.Engine.Submit("Finalize", "Publish unverified " + name, new[] { "powershell.exe", "-NoProfile", "-Command", "$null" }, null, disk.Number, 0, backup,

@@ -87,10 +87,11 @@ public class FilesPage : IPage
     private void Suggest()
     {
         // Any path that is not an existing file is treated as a folder, so a bad path still gives
-        // a name. Only the info text separates the file, folder and missing cases.
+        // a name. Only the info text separates the file, folder and missing cases. A drive root's
+        // name is the root itself, so what a file name cannot hold is dropped: "D:\" gives "D".
         var name = File.Exists(_src.Text)
             ? Path.GetFileNameWithoutExtension(_src.Text)
-            : new DirectoryInfo(_src.Text).Name;
+            : string.Concat(new DirectoryInfo(_src.Text).Name.Split(Path.GetInvalidFileNameChars()));
         _packInfo.Text = File.Exists(_src.Text)
             ? Loc.Tf("One file, {0}.", Fmt.Bytes(new FileInfo(_src.Text).Length))
             : Directory.Exists(_src.Text) ? Loc.Tx("A whole folder (every file inside, any size).") : "";

@@ -273,7 +273,7 @@ public class SecurityPage : IPage
         p.Children.Add(UI.Card(UI.Col(_result, _report)));
 
         // Every finished task tagged "Scan" updates this page, including scans started elsewhere,
-        // and Done reads the report path of the last scan started here.
+        // and Done reads the report path from the finished task's own arguments.
         App.Engine.Finished += t => { if (t.Tag == "Scan") Done(t); };
     }
 
@@ -304,8 +304,7 @@ public class SecurityPage : IPage
         // The report names share a second-resolution timestamp, so two scans started in the same
         // second write to the same files.
         var ts = DateTime.Now.ToString("yyyyMMdd-HHmmss");
-        // _html is overwritten before submitting, so Done always looks for the report of the
-        // newest scan, not the one that finished.
+        // _html is overwritten before submitting; Done takes each scan's own path from its argv.
         _html = System.IO.Path.Combine(dir, "scan-" + ts + ".html");
         var argv = new List<string> { exe, "scan", deep ? "--deep" : "--quick", "--json",
                   System.IO.Path.Combine(dir, "scan-" + ts + ".json"), "--html", _html };
@@ -333,8 +332,9 @@ public class SecurityPage : IPage
             t.ExitCode == 0 ? "Ok" : t.ExitCode == 1 || t.ExitCode == 4 ? "Warn" : "Err");
         _report.Children.Clear();
         // The open button appears only if the scanner actually wrote the HTML file.
-        if (System.IO.File.Exists(_html))
-            _report.Children.Add(UI.Btn(Services.Loc.Tx("Open the report"), () => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_html) { UseShellExecute = true }), "Flat", true));
+        var html = t.Argv.SkipWhile(a => a != "--html").Skip(1).FirstOrDefault() ?? "";
+        if (System.IO.File.Exists(html))
+            _report.Children.Add(UI.Btn(Services.Loc.Tx("Open the report"), () => System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(html) { UseShellExecute = true }), "Flat", true));
     }
 
     public void Refresh() { }

@@ -90,8 +90,8 @@ public class RecoverPage : IPage
             if (t.Result.Count == 0) Log(Loc.Tx("No file system found."));
             foreach (var v in t.Result)
             {
-                // mark if the volume is already in the partition table
-                var known = d.Parts.Any(p => System.Math.Abs(p.Size - v.Size) < 16 * 1024 * 1024);
+                // mark if the volume is already in the partition table: a partition at its offset
+                var known = d.Parts.Any(p => p.Offset == v.Offset && System.Math.Abs(p.Size - v.Size) < 16 * 1024 * 1024);
                 Log("  " + v.Fs + "  " + Loc.Tf("starts at {0}  size {1}", Fmt.Bytes(v.Offset), Fmt.Bytes(v.Size)) + "  " + v.Note + (known ? "  " + Loc.Tx("(already in the partition table)") : ""));
             }
             // A non-empty Note marks a volume whose start was damaged; the hint is logged once,

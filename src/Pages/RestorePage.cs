@@ -67,6 +67,10 @@ public class RestorePage : DestroyPage
     {
         if (d.System) return (false, Loc.Tx("System disk - cannot be overwritten while Windows runs from it."));
         if (d.ReadOnly) return (false, Loc.Tx("Read-only disk. Unlock it first (Recover data > Unlock disk)."));
+        // The restore would overwrite the image while reading it, so the disk that holds the image
+        // file is refused, matched by drive letter as the other pages do.
+        if (d.Parts.Any(p => p.Letter.Length > 0 && _image.Text.Trim().StartsWith(p.Letter + ":", System.StringComparison.OrdinalIgnoreCase)))
+            return (false, Loc.Tx("This disk holds the image file."));
         // With no header yet, size is not checked; the image step blocks moving on until a header
         // exists.
         if (_hdr != null && d.Size < _hdr.Size) return (false, Loc.Tf("Too small: the image is {0}.", Fmt.Bytes(_hdr.Size)));

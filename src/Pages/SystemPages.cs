@@ -208,10 +208,10 @@ public abstract class DestroyPage : IPage
         int? was = Target?.Number;
         Targets.Children.Clear();
         var rows = Disks.Last.Select(d => (d, r: rule(d))).ToList();
-        // No pick is ranked once a target exists, so a refresh never moves the user's choice; with
-        // no rank and no target nothing is preselected. Among allowed disks the lowest rank wins,
-        // and ties keep the order of Disks.Last.
-        int? pick = Target != null ? null : rank != null ? rows.Where(x => x.r.ok).OrderBy(x => rank(x.d)).Select(x => (int?)x.d.Number).FirstOrDefault() : null;
+        // No pick is ranked while the target is still listed and allowed, so a refresh never moves
+        // the user's choice; with no rank nothing is preselected. Among allowed disks the lowest
+        // rank wins, and ties keep the order of Disks.Last.
+        int? pick = rows.Any(x => x.r.ok && x.d.Number == was) ? null : rank != null ? rows.Where(x => x.r.ok).OrderBy(x => rank(x.d)).Select(x => (int?)x.d.Number).FirstOrDefault() : null;
         Target = null;
         foreach ((Disk d, (bool ok, string why)) in rows)
         {

@@ -125,10 +125,11 @@ public static class Recovery
         {
             var id = ParseBoot(tail.AsSpan(off, Sector));
             if (id is not ("NTFS", var size)) continue;
-            // The NTFS mirror sits in the last sector of the volume, so the start is found by
-            // walking back the whole size. For example, a mirror at byte 1,048,575,488 with a size
-            // of 1,048,576,000 gives a start of 0.
-            long vol = start + off + Sector - size; // the mirror is the LAST sector
+            // The NTFS mirror sits in the last sector of the volume, which is as long as the
+            // volume's own sector size, so the start is found by walking back the whole size. For
+            // example, a 512-byte mirror at byte 1,048,575,488 with a size of 1,048,576,000 gives a
+            // start of 0.
+            long vol = start + off + BitConverter.ToUInt16(tail, off + 11) - size; // the mirror is the LAST sector
             if (vol >= 0) result.Add(new FoundVolume(vol, size, "NTFS", "start damaged - located through the copy at the end of the volume"));
         }
         return result;

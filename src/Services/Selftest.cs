@@ -27,13 +27,14 @@ public static class Selftest
 
     static Task<TaskItem> Wait(TaskItem t)
     {
-        // The handler is attached after Submit has already started the job, so a task that
-        // finishes before this line runs would never complete the returned Task.
+        // The handler is attached after Submit has already started the job, so a task that has
+        // finished by then completes the returned Task at once.
         var tcs = new TaskCompletionSource<TaskItem>();
         // The handler detaches itself only when its own task finishes, so events for other tasks
         // leave it subscribed; TrySetResult keeps a duplicate event from throwing.
         void h(TaskItem x) { if (ReferenceEquals(x, t)) { App.Engine.Finished -= h; tcs.TrySetResult(x); } }
         App.Engine.Finished += h;
+        if (!t.Active) h(t);
         return tcs.Task;
     }
 
@@ -165,7 +166,7 @@ public static class Selftest
             Check("capture finishes with exit code 0", cap.State == "Success", $"{cap.State} rc={cap.ExitCode} last='{cap.LastLine}'");
             // The header size must equal the live disk size, so a header that is truncated or has
             // the wrong size fails too.
-            Check("progress and image header are real", cap.Percent >= 99 && Rimg.Header(img) is { } h && h.Size == srcD?.Size, $"{cap.Percent}% size={new FileInfo(img).Length}");
+            Check("progress and image header are real", cap.Percent >= 99 && Rimg.Header(img) is { } h && h.Size == srcD?.Size, $"{cap.Percent}% size={(File.Exists(img) ? new FileInfo(img).Length : 0)}");
 
             // verify
             var ver = App.Engine.Submit("Verify", "selftest verify", [raw, "verify", "--in", img]);

@@ -111,7 +111,7 @@ public class TaskEngine
             // Roll back the staging folder - the prerequisite cannot know its dependent
             // was about to fail too.
             try { t.FailureAction?.Invoke($"Skipped: '{t.DependsOn!.Label}' did not succeed."); }
-            catch { }
+            catch (Exception ex) { t.Lines.Add("Rollback failed: " + ex.Message); }
             foreach (var c in t.FailureCleanup)
                 try { File.Delete(c); } catch { }
             History.Add(t);
@@ -149,6 +149,8 @@ public class TaskEngine
             foreach (var a in t.Argv.Skip(1)) psi.ArgumentList.Add(a);
             var p = Process.Start(psi)!;
             t.Proc = p;
+            // A cancel that came before Proc was set found nothing to kill, so it is carried out now.
+            if (t.CancelRequested) Cancel(t);
             var e1 = Task.Run(() => Read(t, p.StandardOutput));
             var e2 = Task.Run(() => Read(t, p.StandardError));
             // Both readers are awaited after exit so the last buffered output lines are posted
@@ -160,6 +162,8 @@ public class TaskEngine
         // Runs for every outcome, on the worker thread, before the state is published.
         foreach (var c in t.Cleanup)
             try { File.Delete(c); } catch { }
+        // Normal priority, as the lines' BeginInvoke: a higher one would overtake output lines
+        // still queued, so the reason, Percent and log would miss the tool's last words.
         _ui.Invoke(() =>
         {
             t.ExitCode = rc;
@@ -185,7 +189,7 @@ public class TaskEngine
                 // The failure action receives the last output line as the reason, or the state
                 // name when the task printed nothing.
                 try { t.FailureAction?.Invoke(t.LastLine.Length > 0 ? t.LastLine : t.State); }
-                catch { }
+                catch (Exception ex) { t.Lines.Add("Rollback failed: " + ex.Message); }
                 foreach (var c in t.FailureCleanup)
                     try { File.Delete(c); } catch { }
             }
@@ -197,7 +201,7 @@ public class TaskEngine
             _running = false;
             Finished?.Invoke(t);
             Pump();
-        });
+        }, DispatcherPriority.Normal);
     }
 
     private void Read(TaskItem t, StreamReader r)
@@ -259,9 +263,9 @@ public static class History
         try
         {
             // Duration is measured from Started up to now; a Skipped task never set Started, so
-            // its seconds come from its default value.
+            // it ran for 0 seconds.
             var rec = new Row(DateTime.Now.ToString("s"), t.Tag, t.Label, t.State,
-                (int)(DateTime.Now - t.Started).TotalSeconds, t.Speed, t.DiskNumber);
+                t.Started == default ? 0 : (int)(DateTime.Now - t.Started).TotalSeconds, t.Speed, t.DiskNumber);
             // One JSON object per line, appended, so a write never rewrites earlier records.
             File.AppendAllText(FileName, System.Text.Json.JsonSerializer.Serialize(rec) + "\n");
         }
