@@ -225,7 +225,6 @@ public class SecurityPage : IPage
     public FrameworkElement View { get; }
     readonly TextBlock _result = UI.Text("", null, 14);
     readonly StackPanel _report = new();
-    string _html = "";   // path of the HTML report written by the last scan
 
     public SecurityPage()
     {
@@ -304,10 +303,8 @@ public class SecurityPage : IPage
         // The report names share a second-resolution timestamp, so two scans started in the same
         // second write to the same files.
         var ts = DateTime.Now.ToString("yyyyMMdd-HHmmss");
-        // _html is overwritten before submitting; Done takes each scan's own path from its argv.
-        _html = System.IO.Path.Combine(dir, "scan-" + ts + ".html");
         var argv = new List<string> { exe, "scan", deep ? "--deep" : "--quick", "--json",
-                  System.IO.Path.Combine(dir, "scan-" + ts + ".json"), "--html", _html };
+                  System.IO.Path.Combine(dir, "scan-" + ts + ".json"), "--html", System.IO.Path.Combine(dir, "scan-" + ts + ".html") };
         argv.Add("--engines"); argv.Add("all");
         if (path != null) { argv.Add("--path"); argv.Add(path); }
         App.Engine.Submit("Scan", (deep ? Services.Loc.Tx("Deep scan") : Services.Loc.Tx("Quick scan")) + (path != null ? " " + Services.Loc.Tx("of") + " " + path : ""), argv);
