@@ -21,7 +21,7 @@ public class FilesPage : IPage
 
     private readonly WPF.TextBox _unIn = new(), _unOut = new(), _unPw = new();
 
-    public System.Windows.FrameworkElement View { get; }
+    public FrameworkElement View { get; }
 
     public FilesPage()
     {
@@ -39,7 +39,7 @@ public class FilesPage : IPage
         dest.Children.Add(_dest);
         // The current file name is kept when only the folder changes. "backup.sga" is used only
         // when the box has no file name.
-        var bdest = UI.Btn(Loc.Tx("Browse..."), () => { var p = UI.Pick(); if (p.Length > 0) _dest.Text = System.IO.Path.Combine(p, System.IO.Path.GetFileName(_dest.Text).Length > 0 ? System.IO.Path.GetFileName(_dest.Text) : "backup.sga"); }, "Flat", true);
+        var bdest = UI.Btn(Loc.Tx("Browse..."), () => { var p = UI.Pick(); if (p.Length > 0) _dest.Text = Path.Combine(p, Path.GetFileName(_dest.Text).Length > 0 ? Path.GetFileName(_dest.Text) : "backup.sga"); }, "Flat", true);
         bdest.Margin = new Thickness(8, 0, 0, 0);
         WPF.Grid.SetColumn(bdest, 1);
         dest.Children.Add(bdest);
@@ -70,7 +70,7 @@ public class FilesPage : IPage
         unIn.Children.Add(_unIn);
         // A restore folder is filled in only when the box is empty, as the archive's name plus
         // "-restored" next to it. For example, "D:\x\docs.sga" becomes "D:\x\docs-restored".
-        var bun = UI.Btn(Loc.Tx("Browse..."), () => { var p = UI.PickFile("SystemGuard archive (*.sga)|*.sga"); if (p.Length > 0) { _unIn.Text = p; if (_unOut.Text.Length == 0) _unOut.Text = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(p) ?? "", System.IO.Path.GetFileNameWithoutExtension(p) + "-restored"); } }, "Flat", true);
+        var bun = UI.Btn(Loc.Tx("Browse..."), () => { var p = UI.PickFile("SystemGuard archive (*.sga)|*.sga"); if (p.Length > 0) { _unIn.Text = p; if (_unOut.Text.Length == 0) _unOut.Text = Path.Combine(Path.GetDirectoryName(p) ?? "", Path.GetFileNameWithoutExtension(p) + "-restored"); } }, "Flat", true);
         bun.Margin = new Thickness(8, 0, 0, 0);
         WPF.Grid.SetColumn(bun, 1);
         unIn.Children.Add(bun);
@@ -103,7 +103,7 @@ public class FilesPage : IPage
             // still be suggested.
             var system = Disks.Last.FirstOrDefault(d => d.System) ?? new Disk(0, "", 0, "", "", false, false, false, "", [], "");
             var stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
-            _dest.Text = System.IO.Path.Combine(Rimg.SuggestFolder(system), $"{name}-{stamp}.sga");
+            _dest.Text = Path.Combine(Rimg.SuggestFolder(system), $"{name}-{stamp}.sga");
         }
     }
 

@@ -7,7 +7,7 @@ namespace Aether.Pages;
 /// <summary>Plain-language "which button do I want" guides.</summary>
 public class HelpPage : IPage
 {
-    public System.Windows.FrameworkElement View { get; }
+    public FrameworkElement View { get; }
 
     public HelpPage()
     {

@@ -62,7 +62,7 @@ public class HomePage : IPage
     /// refresh inside 20 seconds of the last one is skipped, so only Try again can bypass the
     /// throttle.
     /// </summary>
-    async System.Threading.Tasks.Task RefreshDisksAsync(bool force = false)
+    async Task RefreshDisksAsync(bool force = false)
     {
         if (_refreshing) return;
         if (!force && (DateTime.UtcNow - Services.Disks.LastRefreshUtc).TotalSeconds < 20) return;
@@ -77,7 +77,7 @@ public class HomePage : IPage
         {
             // The disk read runs off the UI thread; after the await the code resumes on the
             // dispatcher, so Render can touch controls.
-            disks = await System.Threading.Tasks.Task.Run(Services.Disks.Refresh);
+            disks = await Task.Run(Services.Disks.Refresh);
         }
         catch
         {
@@ -111,7 +111,7 @@ public class HomePage : IPage
             // Partitions without a drive letter are left out of the text, so a disk with only
             // hidden partitions shows an empty line rather than "No partitions".
             var parts = d.Parts.Count == 0 ? Services.Loc.Tx("No partitions") : string.Join("   ",
-                System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(d.Parts, p => p.Letter.Length > 0),
+                d.Parts.Where(p => p.Letter.Length > 0).Select(
                     p => Services.Loc.Tf("{0}: {1} used of {2}", p.Letter, Services.Fmt.Bytes(p.Used), Services.Fmt.Bytes(p.Size))));
             if (d.Unallocated > 0) parts += "   |   " + Services.Loc.Tf("{0} not in any partition", Services.Fmt.Bytes(d.Unallocated));
             left.Children.Add(UI.Text(parts, "Muted", 11));

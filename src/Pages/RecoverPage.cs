@@ -21,7 +21,7 @@ public class RecoverPage : IPage
 
     public RecoverPage()
     {
-        _log = new TextBox { IsReadOnly = true, Height = 240, AcceptsReturn = true, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto, FontFamily = new System.Windows.Media.FontFamily("Cascadia Mono, Consolas"), FontSize = 12 };
+        _log = new TextBox { IsReadOnly = true, Height = 240, AcceptsReturn = true, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, FontFamily = new System.Windows.Media.FontFamily("Cascadia Mono, Consolas"), FontSize = 12 };
         _bar = new ProgressBar { Maximum = 100, Height = 12, Margin = new System.Windows.Thickness(0, 8, 0, 4) };
         _status = UI.Text(Loc.Tx("Scanning and recovering files only read the disk - nothing is written to it."), "Muted");
         var (g, body) = UI.Page(Loc.T("nav.recover", "Recover data"), Loc.Tx("Find partitions that disappeared and pull files off a damaged or overwritten disk."), "\uE74C", "SecRecover");
@@ -55,14 +55,14 @@ public class RecoverPage : IPage
         }
     }
 
-    void Log(System.String s) { _log.AppendText(s + "\n"); _log.ScrollToEnd(); }
+    void Log(string s) { _log.AppendText(s + "\n"); _log.ScrollToEnd(); }
     /// <summary>
     /// Clears the stop flag whenever an operation starts, so a Stop pressed earlier does not cancel
     /// the next scan or carve.
     /// </summary>
-    void Busy(System.Boolean on) { _scan.IsEnabled = _carve.IsEnabled = _unlock.IsEnabled = !on; _stop.IsEnabled = on; if (on) _cancel = false; }
+    void Busy(bool on) { _scan.IsEnabled = _carve.IsEnabled = _unlock.IsEnabled = !on; _stop.IsEnabled = on; if (on) _cancel = false; }
 
-    void Progress(System.Double f, System.String text)
+    void Progress(double f, string text)
         => View.Dispatcher.BeginInvoke(() => { _bar.Value = f * 100; _status.Text = text; });
 
     void ScanVolumes()
@@ -122,7 +122,7 @@ public class RecoverPage : IPage
                 {
                     // Progress text lists the count for each file type so far, for example "42% 12
                     // .jpg, 3 .pdf".
-                    Progress(p, $"{p:P0}   " + System.String.Join(", ", c.Select(k => $"{k.Value} .{k.Key}")));
+                    Progress(p, $"{p:P0}   " + string.Join(", ", c.Select(k => $"{k.Value} .{k.Key}")));
                     return !_cancel;
                 }, f => View.Dispatcher.BeginInvoke(() => Log($"  found {f.Kind}  at {Fmt.Bytes(f.Offset)}  {Fmt.Bytes(f.Size)}  ->  {f.Path}")));
                 return done;
@@ -131,7 +131,7 @@ public class RecoverPage : IPage
         }).ContinueWith(t => View.Dispatcher.Invoke(() =>
         {
             Busy(false); _bar.Value = 0; _status.Text = Loc.Tx("Recovery finished.");
-            Log(Loc.Tx("Recovered: ") + (t.Result.Count == 0 ? Loc.Tx("nothing found") : System.String.Join(", ", t.Result.Select(k => $"{k.Value} .{k.Key}"))) + "\n" + Loc.Tf("Saved in {0}", dest));
+            Log(Loc.Tx("Recovered: ") + (t.Result.Count == 0 ? Loc.Tx("nothing found") : string.Join(", ", t.Result.Select(k => $"{k.Value} .{k.Key}"))) + "\n" + Loc.Tf("Saved in {0}", dest));
         }));
     }
 

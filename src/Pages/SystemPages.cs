@@ -46,7 +46,7 @@ public class SettingsPage : IPage
             swatches.Children.Add(b);
         }
 
-        var langBox = new ComboBox { Width = 220, HorizontalAlignment = System.Windows.HorizontalAlignment.Left };
+        var langBox = new ComboBox { Width = 220, HorizontalAlignment = HorizontalAlignment.Left };
         foreach ((string code, string name) in Languages) langBox.Items.Add(new ComboBoxItem { Content = name, Tag = code });
         // An unknown saved language gives -1, which falls back to the first entry below.
         langBox.SelectedIndex = System.Array.FindIndex(Languages, l => l.Item1 == App.Cfg.Language);
@@ -196,7 +196,7 @@ public abstract class DestroyPage : IPage
 {
     protected readonly StackPanel Targets = new();
     protected readonly TextBlock Warning = UI.Text("", size: 14);
-    protected readonly TextBox Typed = new() { Width = 220, HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new Thickness(0, 10, 0, 0) };
+    protected readonly TextBox Typed = new() { Width = 220, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 10, 0, 0) };
     protected Disk? Target;
     protected string Group = "target";
 

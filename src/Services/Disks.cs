@@ -25,7 +25,7 @@ namespace Aether.Services
         // Time of the last refresh attempt.
         public static DateTime LastRefreshUtc { get; private set; }
 
-        private static string CacheFile => System.IO.Path.Combine(Backend.DataDir, "disks-cache.json");
+        private static string CacheFile => Path.Combine(Backend.DataDir, "disks-cache.json");
 
         /// <summary>
         /// Missing and JSON null properties both read as empty strings.

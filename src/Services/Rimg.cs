@@ -50,7 +50,7 @@ public static class Rimg
     /// Run a command with the disk (and the source disk, when given) taken
     /// offline, brought back online afterwards; exits with the command's code.
     /// </summary>
-    public static string[] OfflineWrap(int disk, System.Collections.Generic.IEnumerable<string> command,
+    public static string[] OfflineWrap(int disk, IEnumerable<string> command,
                                         int? source = null)
     {
         // The first element is the program run through the call operator; the rest are its
@@ -103,7 +103,7 @@ public static class Rimg
             .OrderByDescending(p => p.Free)   // most room — a real target over a tiny ESP/MSR
             .FirstOrDefault();
         // For letter D on a PC named WS1 this gives D:\SystemGuard\Images\WS1.
-        return vol is null ? "" : System.IO.Path.Combine(vol.Letter + ":\\", "SystemGuard", "Images",
+        return vol is null ? "" : Path.Combine(vol.Letter + ":\\", "SystemGuard", "Images",
                                     System.Environment.MachineName);
     }
 }
