@@ -21,8 +21,9 @@ public class AutomationPage : IPage
             _state,
             UI.Text(Loc.Tx("One click: an incremental image of your Windows disk every Sunday at 03:00, saved on the drive with the most free space (not the system disk), a full image every 4th run, with a shadow copy so the running system is consistent."), "Muted"),
             new Border { Height = 10 }, keep)));
-        body.Children.Add(UI.Text(Loc.Tx("Scheduled jobs"), "H2"));
-        ((TextBlock)body.Children[1]).Margin = new System.Windows.Thickness(0, 6, 0, 8);
+        var jobsTitle = UI.Text(Loc.Tx("Scheduled jobs"), "H2");
+        jobsTitle.Margin = new System.Windows.Thickness(0, 6, 0, 8);
+        body.Children.Add(jobsTitle);
         body.Children.Add(_jobs);
 
         // Refreshes the job list whenever any task tagged "Schedule" finishes, so creating,

@@ -2,7 +2,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Aether.Services;
-using Separator = System.Windows.Controls.Separator;
 
 namespace Aether.Pages;
 

@@ -118,14 +118,13 @@ public class RecoverPage : IPage
             try
             {
                 using var s = Recovery.OpenDisk(d.Number);
-                var done = Recovery.Carve(s, d.Size, dest, (p, c) =>
+                return Recovery.Carve(s, d.Size, dest, (p, c) =>
                 {
                     // Progress text lists the count for each file type so far, for example "42% 12
                     // .jpg, 3 .pdf".
                     Progress(p, $"{p:P0}   " + string.Join(", ", c.Select(k => $"{k.Value} .{k.Key}")));
                     return !_cancel;
                 }, f => View.Dispatcher.BeginInvoke(() => Log($"  found {f.Kind}  at {Fmt.Bytes(f.Offset)}  {Fmt.Bytes(f.Size)}  ->  {f.Path}")));
-                return done;
             }
             catch (System.Exception ex) { View.Dispatcher.Invoke(() => Log("Could not read the disk: " + ex.Message)); return new System.Collections.Generic.Dictionary<string, int>(); }
         }).ContinueWith(t => View.Dispatcher.Invoke(() =>

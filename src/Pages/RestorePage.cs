@@ -42,7 +42,7 @@ public class RestorePage : DestroyPage
                      : (!_hdr.Encrypted || File.Exists(_pw.Text) ? null : Loc.Tx("This image is encrypted: choose its password file."))),
             new(Loc.Tx("Target disk"), Loc.Tx("Choose the disk that receives the image - the best fit is picked for you. The system disk, read-only disks and disks that are too small are greyed out and say why."),
                 UI.Card(Targets), () => Target == null ? Loc.Tx("Choose the target disk.") : null,
-                () => FillTargets(d => Rule(d), d => d.Size - (_hdr?.Size ?? 0))),
+                () => FillTargets(Rule, d => d.Size - (_hdr?.Size ?? 0))),
             new(Loc.Tx("Confirm"), Loc.Tx("Restoring overwrites the target completely. Read what will be lost."),
                 UI.Card(UI.Col(Warning, Typed)), CheckPhrase, FillWarning)
         };

@@ -49,7 +49,7 @@ public class SettingsPage : IPage
         var langBox = new ComboBox { Width = 220, HorizontalAlignment = HorizontalAlignment.Left };
         foreach ((string code, string name) in Languages) langBox.Items.Add(new ComboBoxItem { Content = name, Tag = code });
         // An unknown saved language gives -1, which falls back to the first entry below.
-        langBox.SelectedIndex = System.Array.FindIndex(Languages, l => l.Item1 == App.Cfg.Language);
+        langBox.SelectedIndex = System.Array.FindIndex(Languages, l => l.Code == App.Cfg.Language);
         if (langBox.SelectedIndex < 0) langBox.SelectedIndex = 0;
         langBox.SelectionChanged += (_, _) =>
         {

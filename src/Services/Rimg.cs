@@ -28,7 +28,7 @@ public static class Rimg
             var head = new byte[64];
             // A short read means the file is smaller than the header, so it is treated like a
             // wrong magic and yields null.
-            if (fs.Read(head, 0, 64) < 64 ||
+            if (fs.Read(head, 0, head.Length) < head.Length ||
                 Encoding.ASCII.GetString(head, 0, 8) != "RIMGDSK2")
                 return null;
             // Fields are read in the machine's byte order; version 3 at offset 8 marks an
