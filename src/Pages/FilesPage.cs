@@ -109,8 +109,8 @@ public class FilesPage : IPage
 
     private void StartPack()
     {
-        var be = Backend.SgArchive;
-        if (be is null) { UI.Info(Loc.Tx("sgarchive.exe is not built. Run Build-All.ps1."), "Aether"); return; }
+        var exe = Backend.SgArchive;
+        if (exe is null) { UI.Info(Loc.Tx("sgarchive.exe is not built. Run Build-All.ps1."), "Aether"); return; }
         var src = _src.Text.Trim();
         if (!File.Exists(src) && !Directory.Exists(src)) { UI.Info(Loc.Tx("Choose a file or a folder that exists."), "Aether"); return; }
         var dest = _dest.Text.Trim();
@@ -138,7 +138,7 @@ public class FilesPage : IPage
 
         // Write to a name that cannot be mistaken for a finished backup.
         var partial = dest + ".partial";
-        var args = new List<string> { be, "pack", "--in", src, "--out", partial };
+        var args = new List<string> { exe, "pack", "--in", src, "--out", partial };
         if (_vss.IsChecked == true) args.Add("--vss");
         if (_encrypt.IsChecked == true)
         {
@@ -153,7 +153,7 @@ public class FilesPage : IPage
         var pack = App.Engine.Submit("Backup", packLabel, args, null, -1, 0, null, [partial], null, null);
         // The verify step reads the same password file as the pack step. It takes the path as it
         // stands when the jobs are submitted, so changing the box afterwards has no effect.
-        var verify = new List<string> { be, "test", "--in", partial };
+        var verify = new List<string> { exe, "test", "--in", partial };
         if (_encrypt.IsChecked == true) verify.AddRange(["--password-file", _pw.Text]);
         // Runs only after the pack job, and only the checked ".partial" file is renamed, so a
         // backup that fails the test never gets the final name. A second check on dest stops the
@@ -170,8 +170,8 @@ public class FilesPage : IPage
 
     private void StartUnpack()
     {
-        var be = Backend.SgArchive;
-        if (be is null) { UI.Info(Loc.Tx("sgarchive.exe is not built. Run Build-All.ps1."), "Aether"); return; }
+        var exe = Backend.SgArchive;
+        if (exe is null) { UI.Info(Loc.Tx("sgarchive.exe is not built. Run Build-All.ps1."), "Aether"); return; }
         var inp = _unIn.Text;
         if (!File.Exists(inp)) { UI.Info(Loc.Tx("Choose the .sga archive."), "Aether"); return; }
         if (_unOut.Text.Trim().Length == 0) { UI.Info(Loc.Tx("Choose where to restore the files."), "Aether"); return; }
@@ -194,7 +194,7 @@ public class FilesPage : IPage
             return;
         }
 
-        var args = new List<string> { be, "unpack", "--in", inp, "--out", target };
+        var args = new List<string> { exe, "unpack", "--in", inp, "--out", target };
         // The password is optional on restore: it is passed only when the named file exists, and
         // otherwise the archive is opened without one.
         if (File.Exists(_unPw.Text))

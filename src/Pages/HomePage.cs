@@ -18,19 +18,19 @@ public class HomePage : IPage
 
     public HomePage()
     {
-        var (g, p) = UI.Page(Services.Loc.T("home.title", "Home"), Services.Loc.T("home.subtitle", "What this PC has, and what is protected."),
+        var (g, body) = UI.Page(Services.Loc.T("home.title", "Home"), Services.Loc.T("home.subtitle", "What this PC has, and what is protected."),
             "\uE80F", "SecProtect");
         View = g;
-        p.Children.Add(UI.Card(UI.Col(
+        body.Children.Add(UI.Card(UI.Col(
             UI.Text(Services.Loc.Tx("Quick actions"), "H2"),
             UI.Text(Services.Loc.Tx("Start the most important protection tasks from one place."), "Muted"),
             new Border { Height = 8 },
             _quick)));
-        p.Children.Add(UI.Card(_advice));
+        body.Children.Add(UI.Card(_advice));
 
         var disksTitle = UI.Text(Services.Loc.Tx("Your disks"), "H2");
         disksTitle.Margin = new Thickness(0, 6, 0, 8);
-        p.Children.Add(disksTitle);
+        body.Children.Add(disksTitle);
 
         _diskStatusRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         _diskStatusRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -41,9 +41,9 @@ public class HomePage : IPage
         _retryDisks = UI.Btn(Services.Loc.Tx("Try again"), () => RefreshDisksAsync(force: true), "Flat", true);
         Grid.SetColumn(_retryDisks, 1);
         _diskStatusRow.Children.Add(_retryDisks);
-        p.Children.Add(_diskStatusRow);
+        body.Children.Add(_diskStatusRow);
 
-        p.Children.Add(_disks);
+        body.Children.Add(_disks);
         Render(Services.Disks.Last);
         RenderQuickActions();
     }

@@ -14,24 +14,24 @@ public class SecurityPage : IPage
 
     public SecurityPage()
     {
-        var (g, p) = UI.Page(Services.Loc.T("nav.security", "Security"),
+        var (g, body) = UI.Page(Services.Loc.T("nav.security", "Security"),
             Services.Loc.Tx("Look for malware and rootkits, with a second opinion from signed rules."),
             "\uE83D", "SecSecurity");
         View = g;
 
-        p.Children.Add(UI.Card(UI.Col(
+        body.Children.Add(UI.Card(UI.Col(
             UI.Text(Services.Loc.Tx("Quick scan  (recommended)"), "H2"),
             UI.Text(Services.Loc.Tx("Checks running processes, start-up entries, services, drivers and the usual hiding places. Takes about a minute."), "Muted"),
             new Border { Height = 10 },
             UI.Btn(Services.Loc.Tx("Start quick scan"), () => Scan(false), null, true))));
 
-        p.Children.Add(UI.Card(UI.Col(
+        body.Children.Add(UI.Card(UI.Col(
             UI.Text(Services.Loc.Tx("Deep scan"), "H2"),
             UI.Text(Services.Loc.Tx("Everything the quick scan does plus every file in the system folders. Takes much longer; the current file is shown live under Activity."), "Muted"),
             new Border { Height = 10 },
             UI.Btn(Services.Loc.Tx("Start deep scan"), () => Scan(true), "Flat", true))));
 
-        p.Children.Add(UI.Card(UI.Col(
+        body.Children.Add(UI.Card(UI.Col(
             UI.Text(Services.Loc.Tx("Windows security posture"), "H2"),
             UI.Text(Services.Loc.Tx("Read-only check of Secure Boot, HVCI, Defender, Firewall, BitLocker and WinRE. Unsupported values are reported as Unknown."), "Muted"),
             new Border { Height = 10 },
@@ -47,7 +47,7 @@ public class SecurityPage : IPage
         browse.Margin = new Thickness(8, 0, 0, 0);
         Grid.SetColumn(browse, 1);
         dirRow.Children.Add(browse);
-        p.Children.Add(UI.Card(UI.Col(
+        body.Children.Add(UI.Card(UI.Col(
             UI.Text(Services.Loc.Tx("Scan a folder or a whole drive"), "H2"),
             UI.Field(Services.Loc.Tx("Folder"), dirRow),
             UI.Btn(Services.Loc.Tx("Scan this folder"), () => {
@@ -55,7 +55,7 @@ public class SecurityPage : IPage
                 Scan(true, dir.Text);
             }, "Flat", true))));
 
-        p.Children.Add(UI.Card(UI.Col(_result, _report)));
+        body.Children.Add(UI.Card(UI.Col(_result, _report)));
 
         // Every finished task tagged "Scan" updates this page, including scans started elsewhere,
         // and Done reads the report path from the finished task's own arguments.

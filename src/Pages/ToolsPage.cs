@@ -45,13 +45,13 @@ namespace Aether.Pages
 
         public ToolsPage()
         {
-            var (grid, hdr) = UI.Page(Loc.T("nav.tools", "Tools"), Loc.Tx("Check, repair and tidy your backups."), "\uE90F", "SecManage");
+            var (grid, body) = UI.Page(Loc.T("nav.tools", "Tools"), Loc.Tx("Check, repair and tidy your backups."), "\uE90F", "SecManage");
             View = grid;
 
             // ---- verify ---------------------------------------------------
             var vImg = new TextBox();
             var vPw = new TextBox();
-            hdr.Children.Add(UI.Card(UI.Col(
+            body.Children.Add(UI.Card(UI.Col(
                 UI.Text(Loc.Tx("Verify an image"), "H2"),
                 UI.Text(Loc.Tx("Checks every block of a .rimg image against its recorded checksum (the whole chain for incremental images)."), "Muted"),
                 UI.Field(Loc.Tx("Image file"), PathRow(vImg, () => UI.PickFile("Raw image (*.rimg)|*.rimg"))),
@@ -70,7 +70,7 @@ namespace Aether.Pages
 
             // ---- consolidate ----------------------------------------------
             var cIn = new TextBox();
-            hdr.Children.Add(UI.Card(UI.Col(
+            body.Children.Add(UI.Card(UI.Col(
                 UI.Text(Loc.Tx("Merge older backups into one file"), "H2"),
                 UI.Text(Loc.Tx("If you use 'repeat automatically', each backup after the first only saves what changed - so it needs the older files too. This combines them all into one complete file that works on its own; you can then delete the older ones."), "Muted"),
                 UI.Field(Loc.Tx("Newest image of the chain"), PathRow(cIn, () => UI.PickFile("Raw image (*.rimg)|*.rimg"))),
@@ -134,7 +134,7 @@ namespace Aether.Pages
                 App.Engine.Submit("Retention", (delete ? Loc.Tx("Delete old images in ") : Loc.Tx("Preview retention in ")) + rDir.Text, a);
                 App.Shell.Goto("activity");
             }
-            hdr.Children.Add(UI.Card(UI.Col(
+            body.Children.Add(UI.Card(UI.Col(
                 UI.Text(Loc.Tx("Delete old backups automatically"), "H2"),
                 UI.Text(Loc.Tx("Deletes older backup files in a folder, but always keeps enough to go back to: the newest few days, one per week after that, one per month after that (change the numbers below). Never deletes a file a newer backup still needs."), "Muted"),
                 UI.Field(Loc.Tx("Folder with the images"), PathRow(rDir, () => UI.Pick())),
@@ -148,7 +148,7 @@ namespace Aether.Pages
             // ---- drivers --------------------------------------------------
             var dDrive = new TextBox { Text = "" };
             var dPath = new TextBox();
-            hdr.Children.Add(UI.Card(UI.Col(
+            body.Children.Add(UI.Card(UI.Col(
                 UI.Text(Loc.Tx("Inject drivers into an offline Windows"), "H2"),
                 UI.Text(Loc.Tx("Adds storage / network drivers to a restored Windows so it boots on different hardware."), "Muted"),
                 UI.Field(Loc.Tx("Drive of the offline Windows (for example E:)"), dDrive),
@@ -176,7 +176,7 @@ namespace Aether.Pages
                 catalogText.Text = es.Count == 0 ? Loc.Tx("No catalog entries yet.")
                     : string.Join("\n", es.Select(e => $"{e.State,-10} {e.CreatedUtc.ToLocalTime():yyyy-MM-dd HH:mm}  {Path.GetFileName(e.ImagePath)}  ({e.Verification})"));
             }
-            hdr.Children.Add(UI.Card(UI.Col(
+            body.Children.Add(UI.Card(UI.Col(
                 UI.Text(Loc.Tx("Backup catalog"), "H2"),
                 UI.Text(Loc.Tx("A running list of every backup this program has started: whether it finished, was verified, or failed, and why. Kept even if the program crashes mid-backup."), "Muted"),
                 catalogText,

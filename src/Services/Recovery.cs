@@ -49,12 +49,12 @@ public static class Recovery
         // exFAT
         if (oem == "EXFAT   ")
         {
-            long seconds = BitConverter.ToInt64(b.Slice(0x48, 8));
+            long sectors = BitConverter.ToInt64(b.Slice(0x48, 8));
             int shift = b[0x6C];
             // The shift is log2 of the bytes per sector, so 9 to 12 covers 512 to 4096. A count of
             // 4,000,000 with shift 9 gives 2,048,000,000 bytes.
-            if (shift >= 9 && shift <= 12 && seconds > 2048)
-                return ("exFAT", seconds << shift);
+            if (shift >= 9 && shift <= 12 && sectors > 2048)
+                return ("exFAT", sectors << shift);
             return null;
         }
         // FAT32 (volume label "FAT32   " at 0x52)
@@ -72,12 +72,12 @@ public static class Recovery
     public static List<FoundVolume> Scan(Stream disk, long diskSize, Func<double, bool>? progress = null)
     {
         var result = new List<FoundVolume>();
-        long skippUntil = 0; // inside an already found volume -> skip forward
+        long skipUntil = 0; // inside an already found volume -> skip forward
         int n = 0;
         byte[] b = new byte[Sector];
         for (long off = 0; off + Sector <= diskSize; off += Step)
         {
-            if (off >= skippUntil)
+            if (off >= skipUntil)
             {
                 // Seek before every read.
                 disk.Seek(off, SeekOrigin.Begin);
@@ -91,7 +91,7 @@ public static class Recovery
                         result.Add(new FoundVolume(off, id.Value.size, id.Value.kind, ""));
                         // Blocks inside a found volume are not read, so boot-like data inside it
                         // cannot add volumes.
-                        skippUntil = off + id.Value.size;
+                        skipUntil = off + id.Value.size;
                     }
                 }
             }

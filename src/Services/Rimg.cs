@@ -58,12 +58,12 @@ public static class Rimg
         var body = string.Join(" ", command.Select(Q));
         // The source disk goes offline first and comes back online last, bracketing the target
         // disk.
-        var drive = source is { } s ? $"Set-Disk -Number {s} -IsOffline $true -ErrorAction SilentlyContinue; " : "";
-        var back = source is { } s2 ? $"Set-Disk -Number {s2} -IsOffline $false -ErrorAction SilentlyContinue; " : "";
+        var sourceOffline = source is { } s ? $"Set-Disk -Number {s} -IsOffline $true -ErrorAction SilentlyContinue; " : "";
+        var sourceOnline = source is { } s2 ? $"Set-Disk -Number {s2} -IsOffline $false -ErrorAction SilentlyContinue; " : "";
         // The exit code is saved before the disks come back online, because the Set-Disk calls
         // would otherwise replace it.
         return Backend.PowerShell(
-            $"{drive}Set-Disk -Number {disk} -IsOffline $true -ErrorAction SilentlyContinue; & {body}; $rc = $LASTEXITCODE; Set-Disk -Number {disk} -IsOffline $false -ErrorAction SilentlyContinue; {back}exit $rc");
+            $"{sourceOffline}Set-Disk -Number {disk} -IsOffline $true -ErrorAction SilentlyContinue; & {body}; $rc = $LASTEXITCODE; Set-Disk -Number {disk} -IsOffline $false -ErrorAction SilentlyContinue; {sourceOnline}exit $rc");
     }
 
     /// <summary>

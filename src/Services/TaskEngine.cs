@@ -151,11 +151,11 @@ public class TaskEngine
             t.Proc = p;
             // A cancel that came before Proc was set found nothing to kill, so it is carried out now.
             if (t.CancelRequested) Cancel(t);
-            var e1 = Task.Run(() => Read(t, p.StandardOutput));
-            var e2 = Task.Run(() => Read(t, p.StandardError));
+            var readOut = Task.Run(() => Read(t, p.StandardOutput));
+            var readErr = Task.Run(() => Read(t, p.StandardError));
             // Both readers are awaited after exit so the last buffered output lines are posted
             // before the task is finalised.
-            p.WaitForExit(); Task.WaitAll(e1, e2);
+            p.WaitForExit(); Task.WaitAll(readOut, readErr);
             rc = p.ExitCode;
         }
         catch (Exception ex) { _ui.Invoke(() => t.Lines.Add("Could not start: " + ex.Message)); }
