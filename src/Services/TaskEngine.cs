@@ -39,11 +39,10 @@ public class TaskEngine
         new(@"\(([\d.]+ [KMG]i?B/s)\)", System.Text.RegularExpressions.RegexOptions.Compiled);
 
     /// <summary>
-    /// <paramref name="successAction"/> runs after a clean exit (eg moving a downloaded image
-    /// into the project folder); returning text fails the task with that as the reason.
-    /// <paramref name="failure"/> is handed the reason so it can ROLLBACK - reinstate the
-    /// folder it emptied, or rename a staging folder back - instead of leaving a product
-    /// holding nothing. Both run on the UI thread.
+    /// <paramref name="successAction"/> runs after a clean exit (eg publishing a verified image
+    /// under its final name); returning text fails the task with that as the reason.
+    /// <paramref name="failure"/> is handed the reason so it can roll back or record the failure
+    /// (eg in the backup catalog). Both run on the UI thread.
     /// </summary>
     public TaskItem Submit(string tag, string label, IEnumerable<string> argv,
         IEnumerable<string>? cleanup = null, int diskNumber = -1, long totalBytes = 0,
@@ -108,7 +107,7 @@ public class TaskEngine
         foreach (var t in skip)
         {
             t.State = "Skipped";
-            // Roll back the staging folder - the prerequisite cannot know its dependent
+            // The dependent's own rollback runs - the prerequisite cannot know its dependent
             // was about to fail too.
             try { t.FailureAction?.Invoke($"Skipped: '{t.DependsOn!.Label}' did not succeed."); }
             catch (Exception ex) { t.Lines.Add("Rollback failed: " + ex.Message); }
@@ -175,15 +174,14 @@ public class TaskEngine
                 try
                 {
                     // Finalisation runs before Pump below releases any dependent task,
-                    // so a dependent never reads a folder that is not yet finalised.
+                    // so a dependent never starts before that work is done.
                     string? msg = t.SuccessAction();
                     if (!string.IsNullOrWhiteSpace(msg)) { t.Lines.Add(msg); t.State = "Failed"; }
                 }
                 catch (Exception ex) { t.Lines.Add("Finalization failed: " + ex.Message); t.State = "Failed"; }
             }
-            // Roll back whatever the failed task took from a product folder, BEFORE any dependant
-            // (Skipped) or later task can see that folder, so nothing is ever built against an
-            // emptied source. Cancelled counts: a cancelled restore has already emptied the folder.
+            // Roll back what the failed task left, BEFORE any dependent (Skipped) or later task
+            // runs. Cancelled counts: a cancelled capture has already written part of its image.
             if (t.State != "Success")
             {
                 // The failure action receives the last output line as the reason, or the state
