@@ -68,14 +68,9 @@ public class SecurityPage : IPage
         var dir = System.IO.Path.Combine(Services.Backend.DataDir, "posture");
         System.IO.Directory.CreateDirectory(dir);
         App.Engine.Submit("Posture", Services.Loc.Tx("Check Windows security posture"), Services.Backend.CoreArgv("-Action", "Posture", "-ReportDir", dir));
-        // The posture report folder is recorded after submitting, so it reflects the most recent
-        // request.
-        _posture = dir;
         _result.Text = Services.Loc.Tx("Posture check started - watch it live under Activity.");
         App.Shell.Goto("activity");
     }
-
-    string _posture = "";
 
     /// <summary>
     /// A folder scan always passes deep mode together with --path.
